@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace LibCommClient
 {
-    class UdpConnnection
+    public class UdpConnnection
     {
         /// <summary>
         /// 1500-byte Ethernet MTU minus 20 IP and 8 UDP header bytes gives 1472, the largest
