@@ -18,7 +18,7 @@ namespace LibCommClient
         private Func<byte[], int> recv_cb;
         private Thread recvThread;
         /// <summary>
-        /// Starts true; Stop clears it, and the loop rechecks it after each 1 ms poll.
+        /// Start sets it, Stop clears it, and the loop rechecks it after each 1 ms poll.
         /// </summary>
         private bool runningReceiving = true;
 
@@ -44,12 +44,15 @@ namespace LibCommClient
             catch (SocketException err)
             {
                 Console.WriteLine("{0} Error code: {1}.", err.Message, err.ErrorCode);
+                socket_client.Close();
+                socket_client = null;
                 return -1;
             }
 
             //发送server, 登录ID
             SendData(Encoding.ASCII.GetBytes("010011000111"));
             // The login datagram goes out before the receive thread starts.
+            runningReceiving = true;
             recvThread = new Thread(ReceiveDataThreadProc);
             recvThread.Start();
             return 0;
@@ -61,7 +64,7 @@ namespace LibCommClient
             while (runningReceiving)
             {
                 byte[] data = RecvData();
-                // Null ends the thread for good; an empty array only means the poll timed out.
+                // Null ends the thread for good; an empty array means no data (a timed-out poll or an empty datagram).
                 if (data == null) //网络已经断开
                     break;
                 if (data.Length == 0)  //没有接收到数据
@@ -86,6 +89,8 @@ namespace LibCommClient
                 // Join before closing so the receive thread never touches a closed socket.
                 recvThread.Join();
             }
+            if (socket_client == null) //已经关闭或未连接
+                return;
             socket_client.Shutdown(SocketShutdown.Both);
             socket_client.Close();
             // IsClosed relies on this null.
@@ -127,12 +132,10 @@ namespace LibCommClient
                 {
                     //最多接收 PACKET_LIMIT 个字节
                     int recvLen = socket_client.Receive(buffer, PACKET_LIMIT, SocketFlags.None);
-                    //当该recvlen为0，说明对端已经关闭。
+                    //UDP 允许空数据报，recvLen为0并不说明对端已经关闭。
                     if (recvLen == 0) 
                     {
-                        //SOCKET已经被关闭
-                        Console.WriteLine("Socket closed by peer");
-                        return null;  //返回NULL，告诉上层调用函数
+                        return new byte[0];  //当作没有收到数据
                     }
                     // Trim the buffer to the received length.
                     byte[] data = new byte[recvLen];

@@ -33,6 +33,7 @@ namespace LibCommClient.Tests
 
                 IPEndPoint client = null;
                 Assert.Equal("010011000111", Encoding.ASCII.GetString(peer.Receive(ref client)));
+                peer.Send(new byte[0], 0, client); // 空数据报不结束接收
                 peer.Send(new byte[] { 1, 2, 3 }, 3, client);
                 peer.Send(new byte[] { 4, 5 }, 2, client);
 
@@ -44,6 +45,14 @@ namespace LibCommClient.Tests
 
                 conn.Stop();
                 Assert.True(conn.IsClosed());
+
+                // Stop 之后可以再次 Start 并继续接收
+                Assert.Equal(0, conn.Start());
+                peer.Receive(ref client);
+                peer.Send(new byte[] { 6 }, 1, client);
+                Assert.True(received.TryTake(out first, 5000));
+                Assert.Equal(new byte[] { 6 }, first);
+                conn.Stop();
             }
         }
 
@@ -78,6 +87,9 @@ namespace LibCommClient.Tests
         {
             UdpConnnection conn = new UdpConnnection("no.such.host.invalid", 9000, data => 0);
             Assert.Equal(-1, conn.Start());
+            // 失败时套接字已释放，Stop 不抛出
+            Assert.True(conn.IsClosed());
+            conn.Stop();
         }
     }
 }
