@@ -89,7 +89,7 @@ namespace LibCommClient
                 // Join before closing so the receive thread never touches a closed socket.
                 recvThread.Join();
             }
-            if (socket_client == null) //已经关闭或未连接
+            if (IsClosed()) //已经关闭或未连接
                 return;
             socket_client.Shutdown(SocketShutdown.Both);
             socket_client.Close();
